@@ -1,0 +1,6 @@
+namespace ZalmeBex.Services;
+
+public interface ILegacyPrivateKeyImporter
+{
+    string ImportLegacy(string protectedPrivateKey);
+}

@@ -1,0 +1,6 @@
+namespace ZalmeBex.Services;
+
+public interface IUsbDeviceDetector
+{
+    bool IsSteamFramePresent();
+}
