@@ -68,6 +68,7 @@ public sealed class CommandLineVideoConverter : IVideoConverter
         }
 
         await process.WaitForExitAsync(cancellationToken);
+        cancellationToken.ThrowIfCancellationRequested();
         return (process.ExitCode, await error);
     }
 }
